@@ -247,7 +247,7 @@ namespace WebcamConfig
                 configfilename = new string(path, 0, i + 1 + CONFIGFILENAME.Length);
             } 
             else //Desktop version, config file in same directory as executable
-                configfilename = CONFIGFILENAME;
+                configfilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CONFIGFILENAME);
 
             //Read config file
             try

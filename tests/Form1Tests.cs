@@ -15,6 +15,8 @@ namespace WebcamConfig.Tests
         static readonly string[] Defaults = { "Camera.exe", "Camera", "\\My Documents\\My Pictures", "IMAGE_*.jpg",
             "MyFtpServer", "MyUserName", "MyPassword", "/webcam", "webcamimage.jpg" };
 
+        // The program's folder holds webcam.config; each test starts from another folder
+        readonly string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "webcam.config");
         readonly string oldDirectory = Environment.CurrentDirectory;
         readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly List<string> messages = new List<string>();
@@ -24,6 +26,7 @@ namespace WebcamConfig.Tests
         {
             Directory.CreateDirectory(folder);
             Environment.CurrentDirectory = folder;
+            File.Delete(config);
         }
 
         public void Dispose()
@@ -32,6 +35,7 @@ namespace WebcamConfig.Tests
                 form.Dispose();
             Environment.CurrentDirectory = oldDirectory;
             Directory.Delete(folder, true);
+            File.Delete(config);
         }
 
         // Runs the action; a timer closes each message box it opens and keeps its text.
@@ -87,7 +91,7 @@ namespace WebcamConfig.Tests
         [Fact]
         public void Load_FillsEachFieldFromItsAttribute_AndKeepsTheDefaultOfAMissingOne()
         {
-            File.WriteAllText("webcam.config", "<configuration><settings cameraApp=\"a.exe\" cameraWindow=\"b\" " +
+            File.WriteAllText(config, "<configuration><settings cameraApp=\"a.exe\" cameraWindow=\"b\" " +
                 "watchedFolder=\"\\c\" watchedFiles=\"d*.jpg\" server=\"e\" user=\"f\" password=\"g\" destinationPath=\"/h\" /></configuration>");
 
             Open();
@@ -99,7 +103,7 @@ namespace WebcamConfig.Tests
         [Fact]
         public void Load_WithFaultyConfig_SaysSoAndKeepsDefaults()
         {
-            File.WriteAllText("webcam.config", "<configuration><settings server=\"e\"");
+            File.WriteAllText(config, "<configuration><settings server=\"e\"");
 
             Open();
 
@@ -118,6 +122,8 @@ namespace WebcamConfig.Tests
             Button("OK").PerformClick();
 
             Assert.True(form.IsDisposed);
+            Assert.True(File.Exists(config));
+            Assert.False(File.Exists("webcam.config"));
             messages.Clear();
             Open();
             Assert.Equal(values, Fields.Select(tb => tb.Text));
@@ -140,7 +146,7 @@ namespace WebcamConfig.Tests
 
                 Assert.Equal(new[] { "Wrong characters" }, messages);
                 Assert.Same(field, form.ActiveControl);
-                Assert.False(File.Exists("webcam.config"));
+                Assert.False(File.Exists(config));
                 Assert.True(form.Visible);
                 field.Text = old;
             }
@@ -155,7 +161,7 @@ namespace WebcamConfig.Tests
             Button("Cancel").PerformClick();
 
             Assert.True(form.IsDisposed);
-            Assert.False(File.Exists("webcam.config"));
+            Assert.False(File.Exists(config));
         }
     }
 }
